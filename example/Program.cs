@@ -61,7 +61,8 @@ namespace Example
 
 			Console.WriteLine($"{call.HttpMethod} {call.Uri}");
 			Console.WriteLine($"Accept: {call.Accept}, ContentType: {call.ContentType}");
-			foreach (var header in call.Headers ?? new Dictionary<string, string>())
+			var headers = call.Headers ?? new Dictionary<string, string>();
+			foreach (var header in headers)
 			{
 				Console.WriteLine($"{header.Key}: {header.Value}");
 			}
@@ -72,7 +73,7 @@ namespace Example
 			{
 				request.Headers.Accept.ParseAdd(call.Accept);
 			}
-			foreach (var header in call.Headers ?? new Dictionary<string, string>())
+			foreach (var header in headers)
 			{
 				request.Headers.TryAddWithoutValidation(header.Key, header.Value);
 			}
