@@ -245,7 +245,7 @@ namespace Think.RPC.Client.OpenAPI
 							{
 								call.Uri += "/";
 							}
-							call.Uri += WebUtility.UrlEncode(value.ToString());
+							call.Uri += Uri.EscapeDataString(value.ToString());
 							break;
 						}
 

@@ -73,7 +73,7 @@ namespace Think.RPC.Client.OpenAPI.Tests
 			var body = new OpenAPIInspector<ITestService>().OnPrepareCall(call);
 
 			Assert.Equal("GET", call.HttpMethod);
-			Assert.Equal("http://host/api/find/a+b?q=x%26y&page=2", call.Uri);
+			Assert.Equal("http://host/api/find/a%20b?q=x%26y&page=2", call.Uri);
 			Assert.Equal("application/json", call.Accept);
 			Assert.Null(call.ContentType);
 			Assert.Equal("{}", body);
